@@ -1,5 +1,4 @@
-// Stand-in for the Facepunch.Steamworks package and the Steam client: its Steam is the folder named by
-// STEAM_WORKSHOP, holding one folder for each published item, named by its id (see README.md).
+// Stand-in for the Facepunch.Steamworks package and the Steam client: its Steam is the folder in STEAM_WORKSHOP.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace Steamworks
         internal static string Root;
         internal static uint AppId;
 
-        public static void Init(uint appid, bool asyncCallbacks = true)
+        public static void Init(uint appid, bool asyncCallbacks)
         {
             string root = Environment.GetEnvironmentVariable("STEAM_WORKSHOP");
             if (!Directory.Exists(root))
@@ -28,7 +27,6 @@ namespace Steamworks
 
         public static void Shutdown()
         {
-            Root = null;
         }
     }
 
@@ -45,7 +43,7 @@ namespace Steamworks
             return Task.FromResult(item);
         }
 
-        public static async Task<bool> DownloadAsync(PublishedFileId fileId, Action<float> progress = null, int updateDelayMs = 60, CancellationToken ct = default)
+        public static async Task<bool> DownloadAsync(PublishedFileId fileId, Action<float> progress, int updateDelayMs, CancellationToken ct)
         {
             await Task.Yield();
             string source = Folder(fileId);
@@ -66,7 +64,7 @@ namespace Steamworks
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 file.CopyTo(path, true);
                 copied += file.Length;
-                progress?.Invoke(total == 0 ? 1f : (float)copied / total);
+                progress(total == 0 ? 1f : (float)copied / total);
             }
             return true;
         }

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Builds steam_helper and runs it as a user would, on a workshop folder made for the run.
+# Runs the built steam_helper as a user would, on a workshop folder made here.
 set -u
 cd "$(dirname "$0")/.."
 w=$(mktemp -d)
@@ -32,6 +32,7 @@ expect() # name, pattern, text that must match it
 expect download '^0 progress:[0-9.]+ progress:100\.0 done \| info:Subscribed $' "$(run download 42)"
 expect files '^same$' "$(diff -r "$w/ws/42" "$w/ws/content/221100/42" && echo same)"
 expect subscribe '^0 subscribed \| info:Subscribed $' "$(run subscribe 7)"
+expect 'subscribe failed' '^1 \| error:Subscribe failed $' "$(run subscribe 9)"
 expect subscriptions '^42 7 $' "$(tr '\n' ' ' <"$w/ws/subscribed.txt")"
 expect 'unknown item' '^1 \| error:Download failed or timed out $' "$(run download 9)"
 expect 'invalid fileId' '^1 \| error:Invalid fileId $' "$(run download x)"

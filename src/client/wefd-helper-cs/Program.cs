@@ -39,10 +39,13 @@ class Program
         {
             // Запрашиваем информацию об объекте
             Item? item = await SteamUGC.QueryFileAsync(fileId);
-            if (item.HasValue)
+            if (item.HasValue && await item.Value.Subscribe())
             {
-                await item.Value.Subscribe();
                 Console.Error.WriteLine("info:Subscribed");
+            }
+            else if (command == "subscribe")
+            {
+                throw new Exception("Subscribe failed");
             }
 
             // Если была команда только подписки — выходим
